@@ -1,4 +1,3 @@
-using DravoNor.FB.ApeosPlus.CardsR.Web.Utility;
 using log4net;
 using System;
 using System.Drawing;
