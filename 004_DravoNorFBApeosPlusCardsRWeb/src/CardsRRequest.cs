@@ -41,6 +41,7 @@ namespace DravoNor.FB.ApeosPlus.CardsR.Web
 		#region GetPostData
 		internal PostData GetPostData()
 		{
+			RotateBackImage();
 			PostData postData = new PostData();
 			postData.AddData("file", new FileInfo(this.ForeImage));
 			postData.AddData("file_back", new FileInfo(this.BackImage));
