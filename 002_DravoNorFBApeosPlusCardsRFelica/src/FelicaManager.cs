@@ -245,8 +245,9 @@ namespace DravoNor.FB.ApeosPlus.CardsR.Felica
                 return;
             }
 
-            // Only the flag is set here; the loop checks it at the top of each pass, so it may
-            // finish the current wait or sleep after this method returns.
+            // Only the flag is set here; the loop checks it at the top of each pass and after each
+            // wait, so it may finish the current wait or sleep after this method returns, but a
+            // change seen in that wait is not reported.
             _cancellationTokenSource.Cancel();
             _cancellationTokenSource.Dispose();
             _cancellationTokenSource = null;
@@ -392,6 +393,12 @@ namespace DravoNor.FB.ApeosPlus.CardsR.Felica
                         Close();
                         System.Threading.Thread.Sleep(monitoringTerm);
                         continue;
+                    }
+
+                    // 停止要求後に検出した状態変化は通知しない
+                    if (ct.IsCancellationRequested)
+                    {
+                        break;
                     }
 
                     // 状態変化を検出
