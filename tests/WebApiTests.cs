@@ -89,7 +89,7 @@ namespace DravoNor.FB.ApeosPlus.CardsR.Tests
             Assert.Equal((0, 0L, null), (unknown.Status, unknown.Member.Id, unknown.Member.FelicaId));
 
             FelicaResponse refused = api.SetFelicaMember(new FelicaRequest { FelicaId = "0011223344556677", Email = "ito@example.com", Password = "bad" });
-            Assert.NotEqual(0, refused.Status);
+            Assert.Equal((2, 2), (refused.Status, refused.MessageType));
             FelicaResponse registered = api.SetFelicaMember(new FelicaRequest { FelicaId = "0011223344556677", Email = "ito@example.com", Password = "ito-pw" });
             Assert.Equal((0, "0011223344556677"), (registered.Status, registered.Member.FelicaId));
             Assert.Equal(2001L, api.GetFelicaMember(new FelicaRequest { FelicaId = "0011223344556677" }).Member.Id);

@@ -153,6 +153,8 @@ namespace DravoNor.FB.ApeosPlus.CardsR
                 // CRIF_V5.0 Csharp8.0
                 // ウィンドウメッセージのフック
                 HwndSource source = HwndSource.FromHwnd(new WindowInteropHelper(this).Handle);
+                // Proxy認証後にPreProcessingが再実行されても、フックは1つだけにする
+                source.RemoveHook(new HwndSourceHook(this.WndProc));
                 source.AddHook(new HwndSourceHook(this.WndProc));
 
                 return true;
@@ -2345,7 +2347,7 @@ namespace DravoNor.FB.ApeosPlus.CardsR
                 status = -3;
                 statusDesc = Properties.Resources.AdminEntryErrorMessage12;
                 ShowUploadErrorDialog(Properties.Resources.AdminEntryErrorMessage12, null);  // エラー画面
-                SystemData.SetValue("RefreshToken", "", App.DatabaseFullPath);
+                SystemData.SetValue("RefreshToken", "", App.CommonDatabaseFullPath);
                 ShowAdminEntryDialog(Properties.Resources.AdminEntryErrorMessage12);  // 認証画面
                 return false;
             }

@@ -150,13 +150,15 @@ namespace CardsRServer
                     string idm = body.GetProperty("IDm").GetString();
                     string email = body.GetProperty("PrimaryEmail").GetString();
                     MemberData member = state.Members.FirstOrDefault(m => string.Equals(m.PrimaryEmail, email, StringComparison.OrdinalIgnoreCase));
-                    int status = member == null ? 1 : member.Password != body.GetProperty("Password").GetString() ? 2 : string.IsNullOrEmpty(idm) ? 3 : 0;
-                    if (status == 0)
+                    // A refused entry is Status 2, its MessageType telling why (1: unknown email, 2: wrong password, 3: no card id).
+                    int messageType = member == null ? 1 : member.Password != body.GetProperty("Password").GetString() ? 2 : string.IsNullOrEmpty(idm) ? 3 : 0;
+                    if (messageType == 0)
                     {
                         state.Members.Where(m => m.IDm == idm).ToList().ForEach(m => m.IDm = "");
                         member.IDm = idm;
                     }
-                    return Xml(new XElement("DefaultIdmUserResponse", new XElement("Status", status), status == 0 ? MemberXml(member) : null));
+                    return Xml(new XElement("DefaultIdmUserResponse", new XElement("Status", messageType == 0 ? 0 : 2),
+                        new XElement("MessageType", messageType), messageType == 0 ? MemberXml(member) : null));
                 });
             });
 

@@ -262,6 +262,12 @@ namespace DravoNor.FB.ApeosPlus.CardsR.Properties {
             }
         }
         
+        public static string ButtonCaptionAsClearFind {
+            get {
+                return ResourceManager.GetString("ButtonCaptionAsClearFind", resourceCulture);
+            }
+        }
+        
         public static string ButtonCaptionAsDelete {
             get {
                 return ResourceManager.GetString("ButtonCaptionAsDelete", resourceCulture);
@@ -271,6 +277,12 @@ namespace DravoNor.FB.ApeosPlus.CardsR.Properties {
         public static string ButtonCaptionAsEntry {
             get {
                 return ResourceManager.GetString("ButtonCaptionAsEntry", resourceCulture);
+            }
+        }
+        
+        public static string ButtonCaptionAsFileViewSwitch {
+            get {
+                return ResourceManager.GetString("ButtonCaptionAsFileViewSwitch", resourceCulture);
             }
         }
         
@@ -316,6 +328,12 @@ namespace DravoNor.FB.ApeosPlus.CardsR.Properties {
             }
         }
         
+        public static string ButtonCaptionAsUploadDelete {
+            get {
+                return ResourceManager.GetString("ButtonCaptionAsUploadDelete", resourceCulture);
+            }
+        }
+        
         public static string CancelScanCancelledMessage {
             get {
                 return ResourceManager.GetString("CancelScanCancelledMessage", resourceCulture);
@@ -337,6 +355,54 @@ namespace DravoNor.FB.ApeosPlus.CardsR.Properties {
         public static string CancelScanConfirmationMessageWhenAppClose {
             get {
                 return ResourceManager.GetString("CancelScanConfirmationMessageWhenAppClose", resourceCulture);
+            }
+        }
+        
+        public static string ControlCaptionAsDataOpenPrivate {
+            get {
+                return ResourceManager.GetString("ControlCaptionAsDataOpenPrivate", resourceCulture);
+            }
+        }
+        
+        public static string ControlCaptionAsDataOpenPublic {
+            get {
+                return ResourceManager.GetString("ControlCaptionAsDataOpenPublic", resourceCulture);
+            }
+        }
+        
+        public static string ControlCaptionAsListTeam {
+            get {
+                return ResourceManager.GetString("ControlCaptionAsListTeam", resourceCulture);
+            }
+        }
+        
+        public static string ControlCaptionAsOldPicAsDelete {
+            get {
+                return ResourceManager.GetString("ControlCaptionAsOldPicAsDelete", resourceCulture);
+            }
+        }
+        
+        public static string ControlCaptionAsOwnerAdd {
+            get {
+                return ResourceManager.GetString("ControlCaptionAsOwnerAdd", resourceCulture);
+            }
+        }
+        
+        public static string ControlCaptionAsOwnerAuthority {
+            get {
+                return ResourceManager.GetString("ControlCaptionAsOwnerAuthority", resourceCulture);
+            }
+        }
+        
+        public static string ControlCaptionAsStatusSelectedOwner {
+            get {
+                return ResourceManager.GetString("ControlCaptionAsStatusSelectedOwner", resourceCulture);
+            }
+        }
+        
+        public static string ControlCaptionAsUploadSetting {
+            get {
+                return ResourceManager.GetString("ControlCaptionAsUploadSetting", resourceCulture);
             }
         }
         
@@ -577,6 +643,12 @@ namespace DravoNor.FB.ApeosPlus.CardsR.Properties {
         public static string UploadCancelledMessage {
             get {
                 return ResourceManager.GetString("UploadCancelledMessage", resourceCulture);
+            }
+        }
+        
+        public static string UploadCaptionAsOffline {
+            get {
+                return ResourceManager.GetString("UploadCaptionAsOffline", resourceCulture);
             }
         }
         
