@@ -237,7 +237,7 @@ namespace DravoNor.FB.ApeosPlus.CardsR
                     break;
 
                 case ViewStatus.ResultWait:
-                    // アプリケーション終了直前
+                    // スキャン結果待ち
                     ChangeEnableAll(false);
                     MessageDispField.Content = Properties.Resources.ApplicationStatusMessage14;
                     break;
