@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Threading;
 using DravoNor.FB.ApeosPlus.CardsR.Felica;
 using Xunit;
 
@@ -100,6 +101,32 @@ namespace DravoNor.FB.ApeosPlus.CardsR.Tests
             _reader.Card = Idm;
             Assert.Equal("ServiceClosed", Next().Name);
             NoEventFor(5);
+        }
+
+        [Fact]
+        public void DisposeEndsMonitoring()
+        {
+            StartWithReader();
+            _reader.Dispose();
+            _reader.Card = Idm;
+            Assert.Equal("ServiceClosed", Next().Name);
+            NoEventFor(5);
+        }
+
+        [Fact]
+        public void PromptRestartWaitsForTheStoppedLoop()
+        {
+            // The program's interval, and idle pool threads as in the program, so that the new loop
+            // can start while the old one still waits.
+            _reader.MonitoringTerm = 500;
+            ThreadPool.SetMinThreads(16, 16);
+            StartWithReader();
+            _reader.StopMonitoring();
+            _reader.StartMonitoring();
+            Assert.Equal("ServiceClosed", Next().Name);
+            Assert.Equal("ServiceOpenSucceeded", Next().Name);
+            _reader.Card = Idm;
+            Assert.Equal("012E4CD68A0BFF10", Next().Args.CardInfo.CardId);
         }
     }
 }

@@ -129,6 +129,12 @@ namespace DravoNor.FB.ApeosPlus.CardsR.Felica
         public void Dispose()
         {
             Log.Debug("Dispose()");
+            // 監視中ならループを停止する。コンテキストはループの終了時に解放される
+            if (IsMonitoring)
+            {
+                StopMonitoring();
+                return;
+            }
             Close();
         }
 
@@ -224,9 +230,12 @@ namespace DravoNor.FB.ApeosPlus.CardsR.Felica
                 _cancellationTokenSource = new CancellationTokenSource();
                 _cancellationToken = _cancellationTokenSource.Token;
 
-                // The interval is captured here, so changing MonitoringTerm later does not change
-                // the sleep or wait time of a task that is already running.
-                _monitoringTask = Task.Run(() => ReadThread(MonitoringTerm, _cancellationToken), _cancellationToken);
+                // The interval and the token are captured here, so changing MonitoringTerm later does
+                // not change the sleep or wait time of a task that is already running.
+                int monitoringTerm = MonitoringTerm;
+                CancellationToken ct = _cancellationToken;
+                // 停止要求済みのループが終了してから開始する（コンテキストとリーダー状態は共有のため）
+                _monitoringTask = (_stoppedTask ?? Task.CompletedTask).ContinueWith(t => ReadThread(monitoringTerm, ct), ct, TaskContinuationOptions.LazyCancellation, TaskScheduler.Default);
                 Log.Debug("カード読み取り待機<開始>");
 
             }
@@ -252,7 +261,8 @@ namespace DravoNor.FB.ApeosPlus.CardsR.Felica
             _cancellationTokenSource.Dispose();
             _cancellationTokenSource = null;
             // Clearing the task field is what lets StartMonitoring create a new task, because
-            // IsMonitoring only checks this field.
+            // IsMonitoring only checks this field. The new task starts after this one ends.
+            _stoppedTask = _monitoringTask;
             _monitoringTask = null;
             Log.Debug("カード読み取り待機<停止>");
 
@@ -462,10 +472,14 @@ namespace DravoNor.FB.ApeosPlus.CardsR.Felica
             }
             catch (Exception ex)
             {
-                // Any exception ends monitoring. The task field is not cleared here, so
-                // IsMonitoring stays true until StopMonitoring is called.
+                // Any exception ends monitoring. Unless a stop was already requested, it is marked
+                // stopped here, so the next StartMonitoring starts it again.
                 Log.Error("ReadThread", ex);
                 Log.Error("Card Readerへの接続に失敗");
+                if (!ct.IsCancellationRequested)
+                {
+                    StopMonitoring();
+                }
             }
             finally
             {
@@ -943,6 +957,11 @@ namespace DravoNor.FB.ApeosPlus.CardsR.Felica
         /// スマートカード読み込み監視タスク
         /// </summary>
         private Task _monitoringTask;
+
+        /// <summary>
+        /// 停止要求済みのスマートカード読み込み監視タスク
+        /// </summary>
+        private Task _stoppedTask;
 
         /// <summary>
         /// スマートカード読み込み監視タスクのキャンセルを管理するためにcancellationTokenSourceインスタンスを使用する

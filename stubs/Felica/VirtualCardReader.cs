@@ -4,8 +4,10 @@
 // reader or one; a card (its IDm) is put on or taken off, seen through SCardGetStatusChange's
 // current/event states; SCardTransmit answers GET DATA with the IDm and SCardControl answers the
 // reader's escape command with its serial number, in the byte layouts FelicaManager reads; a read
-// can be made to fail. Compiled into the test project.
+// can be made to fail. Each established context is its own handle; a call on a released one fails,
+// and releasing it ends a wait in progress on it. Compiled into the test project.
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -14,6 +16,7 @@ namespace DravoNor.FB.ApeosPlus.CardsR.Felica
 {
     internal class VirtualCardReader : FelicaManager
     {
+        private const uint SCARD_E_INVALID_HANDLE = 0x80100003;
         private const uint SCARD_E_NO_SMARTCARD = 0x8010000C;
         private const uint SCARD_E_UNKNOWN_READER = 0x80100009;
         private const uint SCARD_E_NO_READERS_AVAILABLE = 0x8010002E;
@@ -28,6 +31,8 @@ namespace DravoNor.FB.ApeosPlus.CardsR.Felica
         private string _serialNumber;
         private byte[] _cardIdm;
         private bool _readFails;
+        private readonly HashSet<IntPtr> _contexts = new HashSet<IntPtr>();
+        private int _lastContext;
 
         /// <summary>Starts or stops the PC/SC service.</summary>
         public bool ServiceUp { set { Change(() => _serviceUp = value); } }
@@ -62,20 +67,34 @@ namespace DravoNor.FB.ApeosPlus.CardsR.Felica
         {
             lock (_lock)
             {
-                phContext = _serviceUp ? new IntPtr(1) : IntPtr.Zero;
-                return _serviceUp ? WinScardApi.SCARD_S_SUCCESS : WinScardApi.SCARD_E_NO_SERVICE;
+                phContext = _serviceUp ? new IntPtr(++_lastContext) : IntPtr.Zero;
+                if (!_serviceUp)
+                {
+                    return WinScardApi.SCARD_E_NO_SERVICE;
+                }
+                _contexts.Add(phContext);
+                return WinScardApi.SCARD_S_SUCCESS;
             }
         }
 
         internal override uint WinApi_SCardReleaseContext(IntPtr phContext)
         {
-            return WinScardApi.SCARD_S_SUCCESS;
+            lock (_lock)
+            {
+                bool released = _contexts.Remove(phContext);
+                Monitor.PulseAll(_lock);
+                return released ? WinScardApi.SCARD_S_SUCCESS : SCARD_E_INVALID_HANDLE;
+            }
         }
 
         internal override uint WinApi_SCardListReaders(IntPtr hContext, byte[] mszGroups, byte[] mszReaders, ref uint pcchReaders)
         {
             lock (_lock)
             {
+                if (!_contexts.Contains(hContext))
+                {
+                    return SCARD_E_INVALID_HANDLE;
+                }
                 if (!_serviceUp)
                 {
                     return WinScardApi.SCARD_E_NO_SERVICE;
@@ -103,6 +122,10 @@ namespace DravoNor.FB.ApeosPlus.CardsR.Felica
             {
                 while (true)
                 {
+                    if (!_contexts.Contains(hContext))
+                    {
+                        return SCARD_E_INVALID_HANDLE;
+                    }
                     if (!_serviceUp)
                     {
                         return WinScardApi.SCARD_E_NO_SERVICE;
@@ -140,6 +163,10 @@ namespace DravoNor.FB.ApeosPlus.CardsR.Felica
         {
             lock (_lock)
             {
+                if (!_contexts.Contains(hContext))
+                {
+                    return SCARD_E_INVALID_HANDLE;
+                }
                 if (szReader != _readerName || _cardIdm == null)
                 {
                     return SCARD_E_NO_SMARTCARD;
