@@ -45,6 +45,10 @@ namespace DravoNor.FB.ApeosPlus.CardsR.Tests
             AccessTokenResponse wrong = api.GetAccessToken("yamada@example.com", "bad", CardsRServerFixture.ClientId);
             Assert.Equal((HttpStatusCode.OK, "2010", null), (wrong.StatusCode, wrong.Status, wrong.AccessToken));
             Assert.Equal(HttpStatusCode.Unauthorized, api.GetAccessTokenByRefreshToken("unknown", CardsRServerFixture.ClientId).StatusCode);
+
+            // A base64-style refresh token reaches the server unchanged.
+            string url = api.GetUrlOfReGetAuthToken("a+b/c==&d", CardsRServerFixture.ClientId);
+            Assert.Equal("a+b/c==&d", System.Web.HttpUtility.ParseQueryString(new Uri(url).Query)["REFRESH_TOKEN"]);
         }
 
         [Fact]

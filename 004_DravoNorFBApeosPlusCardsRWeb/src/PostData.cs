@@ -89,7 +89,7 @@ namespace DravoNor.FB.ApeosPlus.CardsR.Web {
                     bytes += formdata.GetSendSize();
                 }
                 // With no parts nothing is sent and the size is 0; FetchSendBytes also returns the
-                // closing boundary only after the parts have been sent.
+                // closing boundary only after at least one part has been sent.
                 if(bytes > 0) { //バウンダリー終端はデータ送信があるときのみ必要
                     bytes += GetSendSizeBoundary(true);
                 }
@@ -151,7 +151,7 @@ namespace DravoNor.FB.ApeosPlus.CardsR.Web {
                         bytes = FetchSendBytes(); //再帰で送信データ取得
                     }
                 }
-            } else if(isRequiredBoundary) { //末尾は終端バウンダリー送信
+            } else if(isRequiredBoundary && FormDatas.Count > 0) { //末尾は終端バウンダリー送信
                 bytes = GetSendBytesBoundary(true);
                 isRequiredBoundary = false;
             }

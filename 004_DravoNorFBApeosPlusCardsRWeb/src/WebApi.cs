@@ -491,7 +491,7 @@ namespace DravoNor.FB.ApeosPlus.CardsR.Web
         /// <returns>生成したURI</returns>
         internal string GetUrlOfReGetAuthToken (string refreshToken, string clientId)
         {
-            return $"{string.Format(HttpUrl, Stage)}/accounts/rest/oauth/get/token?REFRESH_TOKEN={refreshToken}&CLIENT_ID={UrlValueEncode(clientId)}";
+            return $"{string.Format(HttpUrl, Stage)}/accounts/rest/oauth/get/token?REFRESH_TOKEN={UrlValueEncode(refreshToken)}&CLIENT_ID={UrlValueEncode(clientId)}";
         }
 
         /// <summary>リフレッシュトークンを使ってアクセストークンの再取得</summary>
