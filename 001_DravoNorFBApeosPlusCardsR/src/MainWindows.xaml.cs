@@ -293,6 +293,10 @@ namespace DravoNor.FB.ApeosPlus.CardsR
                     ShowAdminEntryDialog(Properties.Resources.AdminEntryErrorMessage12);
                     return;
                 }
+                if (!res.HttpStatusIsOk)
+                {
+                    return;
+                }
 
                 // 50よりも少ないメンバーが返却された場合には全件取得済みと判断
                 if (res.Members != null && res.Members.Count < 50)
@@ -2292,6 +2296,13 @@ namespace DravoNor.FB.ApeosPlus.CardsR
             if (!ReacquireAccessToken(out string errMsg))
             {
                 status = -3;
+                statusDesc = errMsg;
+                ShowUploadErrorDialog(errMsg, null);  // エラー画面
+                if (string.IsNullOrEmpty(RefreshToken))
+                {
+                    ShowAdminEntryDialog(errMsg);  // 認証画面
+                }
+                return false;
             }
 
             // 4. アップロード開始

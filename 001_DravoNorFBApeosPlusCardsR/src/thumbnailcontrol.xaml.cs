@@ -34,10 +34,10 @@ namespace DravoNor.FB.ApeosPlus.CardsR
                     var image = new Image();
                     var img = new BitmapImage();
                     img.BeginInit();
-                    // The decode size follows the current layout size. Before layout this is 0,
-                    // and the image is then decoded at full size.
+                    // The decode width follows the current layout width; the height follows from the
+                    // image's aspect ratio. Before layout this is 0, and the image is then decoded at
+                    // full size.
                     img.DecodePixelWidth = (int)ActualWidth;
-                    img.DecodePixelHeight = (int)ActualHeight;
                     // OnLoad reads the whole image before the stream is disposed, so the file is
                     // not kept locked.
                     img.CacheOption = BitmapCacheOption.OnLoad;
