@@ -30,28 +30,28 @@ namespace DravoNor.FB.ApeosPlus.CardsR
             ListView.IsEnabled = false;
 
             var obcItemList = new ObservableCollection<Team>();
-            foreach (var member in teams)
+            foreach (var team in teams)
             {
                 // HNo is the hierarchy depth: levels 1 and 2 show an arrow icon, and level 3 is
                 // only indented. Other values keep their existing image settings.
-                if (member.HNo == 1)
+                if (team.HNo == 1)
                 {
-                    member.HImg = "images/btn_down.png";
-                    member.HImgSize = 15;
-                    member.HImgMargin = "3 0 0 0";
+                    team.HImg = "images/btn_down.png";
+                    team.HImgSize = 15;
+                    team.HImgMargin = "3 0 0 0";
                 }
-                else if (member.HNo == 2)
+                else if (team.HNo == 2)
                 {
-                    member.HImg = "images/btn_down.png";
-                    member.HImgSize = 15;
-                    member.HImgMargin = "20 0 0 0";
+                    team.HImg = "images/btn_down.png";
+                    team.HImgSize = 15;
+                    team.HImgMargin = "20 0 0 0";
                 }
-                else if (member.HNo == 3)
+                else if (team.HNo == 3)
                 {
-                    member.HImgSize = 15;
-                    member.HImgMargin = "28 0 0 0";
+                    team.HImgSize = 15;
+                    team.HImgMargin = "28 0 0 0";
                 }
-                obcItemList.Add(member);
+                obcItemList.Add(team);
             }
             ListView.ItemsSource = obcItemList;
             ListView.IsEnabled = true;
@@ -120,11 +120,11 @@ namespace DravoNor.FB.ApeosPlus.CardsR
 
         public void ReSelect()
         {
-            int sumtb_idx = ListView.SelectedIndex;
+            int selectedIndex = ListView.SelectedIndex;
             //強制的に再検索を行うために一旦選択インデックスを解除
             ListView.SelectedIndex = -1;
             //再度選択していたインデックスを選択する
-            ListView.SelectedIndex = sumtb_idx;
+            ListView.SelectedIndex = selectedIndex;
         }
 
         private void ListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -147,7 +147,7 @@ namespace DravoNor.FB.ApeosPlus.CardsR
         /// <returns></returns>
         public bool SelectTeam(long teamId)
         {
-            bool suceess = false;
+            bool success = false;
             // With no subscriber this returns false without selecting anything, even if the team
             // exists.
             if (TeamSelectChanged != null)
@@ -168,12 +168,12 @@ namespace DravoNor.FB.ApeosPlus.CardsR
                 // by the selection change.
                 if (!teamName.Equals(string.Empty))
                 {
-                    suceess = true;
+                    success = true;
                     var teamSelectChangeArgs = new TeamListSelectChangeEventArgs(teamId, teamName);
                     TeamSelectChanged(this, teamSelectChangeArgs);
                 }
             }
-            return suceess;
+            return success;
         }
     }
 }
