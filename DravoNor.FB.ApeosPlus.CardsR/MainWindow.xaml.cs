@@ -672,16 +672,13 @@ namespace DravoNor.FB.ApeosPlus.CardsR
         /// </summary>
         private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
-            // WM_COPYDATA
-            if (msg == 0x004a)
+            if (msg == WinApi.WM_COPYDATA)
             {
                 ResultWaitTimer.Stop();
                 try
                 {
                     // スキャン結果ファイルパスの取得
-                    var info = new WinApi.COPYDATASTRUCT_FOR_STRING();
-                    Type type = info.GetType();
-                    info = (WinApi.COPYDATASTRUCT_FOR_STRING)Marshal.PtrToStructure(lParam, type);
+                    var info = (WinApi.COPYDATASTRUCT_FOR_STRING)Marshal.PtrToStructure(lParam, typeof(WinApi.COPYDATASTRUCT_FOR_STRING));
 
                     // JPEG画像のパス
                     string scanResultFilePath = info.lpData;
@@ -1599,7 +1596,7 @@ namespace DravoNor.FB.ApeosPlus.CardsR
 
         #endregion
 
-        #region "Felicaべリント制御"
+        #region "Felicaイベント制御"
 
         /// <summary>
         /// Felicaサービスを開始したときの処理
