@@ -668,7 +668,7 @@ namespace DravoNor.FB.ApeosPlus.CardsR.Felica
             else if (ret == (uint)WinScardApi.PCSC_ERROR_CODE.SCARD_E_TIMEOUT)
             {
                 // タイムアウト
-                message = ("タイムアウト");
+                message = "タイムアウト";
             }
             else
             {

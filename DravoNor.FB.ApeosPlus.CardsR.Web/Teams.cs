@@ -45,10 +45,9 @@ namespace DravoNor.FB.ApeosPlus.CardsR.Web
 			{
 				if (team.Id == teamId)
 				{
-					Members tmem = team.Members;
 					if (members != null)
 					{
-						tmem.AddRange(members);
+						team.Members.AddRange(members);
 					}
 					return team;
 				}

@@ -673,8 +673,7 @@ namespace DravoNor.FB.ApeosPlus.CardsR.Web
                 {
                     for (int i = 0; i < exception.Response.Headers.Count; i++)
                     {
-                        string ddd = string.Format("\nHeader Name:{0}, Value :{1}", exception.Response.Headers.Keys[i] ,exception.Response.Headers[i]);
-                        Log.Error(ddd);
+                        Log.Error(string.Format("\nHeader Name:{0}, Value :{1}", exception.Response.Headers.Keys[i] ,exception.Response.Headers[i]));
                         try
                         {
                             if (webResultSet.StatusCode == HttpStatusCode.ProxyAuthenticationRequired)
@@ -878,8 +877,7 @@ namespace DravoNor.FB.ApeosPlus.CardsR.Web
                 {
                     for (int i = 0; i < exception.Response.Headers.Count; i++)
                     {
-                        string ddd = string.Format("\nHeader Name:{0}, Value :{1}", exception.Response.Headers.Keys[i], exception.Response.Headers[i]);
-                        Log.Error(ddd);
+                        Log.Error(string.Format("\nHeader Name:{0}, Value :{1}", exception.Response.Headers.Keys[i], exception.Response.Headers[i]));
                         try
                         {
                             if (webResultSet.StatusCode == HttpStatusCode.ProxyAuthenticationRequired)
